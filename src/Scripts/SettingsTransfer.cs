@@ -105,6 +105,7 @@ public class SettingsTransfer : MonoBehaviour
             DirectoryInfo di = new DirectoryInfo(Application.dataPath.Substring(0, Application.dataPath.Length-17) + "TexturePacks/" + settings.texture_pack);
 
             FileInfo[] files = di.GetFiles("*.png");
+            System.Array.Sort(files, (a, b) => string.CompareOrdinal(a.Name, b.Name));
 
             foreach (FileInfo file in files)
             {
