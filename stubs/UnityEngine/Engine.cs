@@ -70,8 +70,11 @@ namespace UnityEngine
                     Physics.Step(Time.fixedDeltaTime);
                 }
             foreach (var b in behaviours) Call(b, "Update");
-            foreach (var r in routines.ToList())
-                if (r.lastFrame != frameCount && !(r.wait is WaitForEndOfFrame) && !(r.wait is WWW w && !w.isDone)) Step(r);
+            foreach (var r in routines.Where(r => (r.wait is WWW || r.lastFrame != frameCount) && !(r.wait is WaitForEndOfFrame)).ToList())
+            {
+                (r.wait as WWW)?.Wait();
+                Step(r);
+            }
             gui.Clear();
             foreach (var b in behaviours) Call(b, "OnGUI");
             foreach (var o in pending.ToList()) DestroyNow(o);

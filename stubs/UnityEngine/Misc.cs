@@ -21,7 +21,8 @@ namespace UnityEngine
         readonly Task request;
         public string text { get; private set; } = "";
         public string error { get; private set; }
-        public bool isDone => request.IsCompleted;
+        // the frame that resumes a coroutine waiting on this request waits for the request to end
+        internal void Wait() => request.Wait();
 
         public WWW(string url) => request = Get(url);
 
