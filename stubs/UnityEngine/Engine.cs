@@ -58,7 +58,7 @@ namespace UnityEngine
         public static void Frame()
         {
             frameCount++;
-            Time.deltaTime = Time.timeScale / Application.targetFrameRate;
+            Time.deltaTime = Time.timeScale / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
             Time.time += Time.deltaTime;
             var behaviours = Objects.SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours.Where(b => !b.started && Runs(b))) { b.started = true; Call(b, "Start"); }
