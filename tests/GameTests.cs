@@ -15,7 +15,7 @@ public class GameTests
     static GameObject[] Blocks(string shape = "shape_1") => Engine.Objects.Where(o => o.name == shape + "_prefab(Clone)").ToArray();
 
     // fills (0,0,-4) and (1,0,-4), aiming back at (0,0,-4)
-    static Play Build(string user = null)
+    internal static Play Build(string user = null)
     {
         var play = new Play(user);
         play.Run("click Login", "click Play", "click Terrain 0");
