@@ -29,6 +29,8 @@ public static partial class Host
         DataStore.Clear();
         Manager.Instance.CurrentUser = null;
         Application.dataPath = Path.Combine(Path.GetFullPath(gameFolder), "Sandbox_Play_Data");
+        Directory.CreateDirectory(Path.Combine(gameFolder, "Maps"));
+        Directory.CreateDirectory(Path.Combine(gameFolder, "TexturePacks"));
         foreach (var (key, value) in new[] { ("AllowMapReading", "true"), ("AllowMapWritting", "true"), ("MaxMapWritting", "3"), ("MinVersionRequired", "0.7.0") })
             DataStore.Set("{\"type\":\"global\",\"key\":\"" + key + "\",\"value\":\"-1\"}", value, true, _ => { });
         MakeAssets();

@@ -13,8 +13,6 @@ public sealed class Play : IDisposable
 
     public Play(string user = null, Action<string> before = null)
     {
-        Directory.CreateDirectory(Path.Combine(folder, "Maps"));
-        Directory.CreateDirectory(Path.Combine(folder, "TexturePacks"));
         before?.Invoke(folder);
         Environment.SetEnvironmentVariable("GAMEJOLT_USER", user);
         Host.Start(folder);
