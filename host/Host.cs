@@ -20,7 +20,8 @@ public static partial class Host
         Start(args.Length > 0 ? args[0] : "game");
         string line;
         while (!Engine.quit && (line = Console.ReadLine()) != null)
-            Command(line, Console.Out);
+            try { Command(line, Console.Out); }
+            catch (FormatException) { Console.WriteLine("Not a number in: " + line); }
     }
 
     public static void Start(string gameFolder)

@@ -95,13 +95,16 @@ public class MenuTests
     {
         using var play = new Play(before: folder => Directory.CreateDirectory(Path.Combine(folder, "TexturePacks", "Wood")));
         play.Run("click Options", "type fpsLimit 5", "type blockLimit 40", "set showFPS true", "set texturePacks 1",
-            "click Video", "click Resolution +", "click Quality -", "set fullscreenToggle true", "set showAO false", "click Apply");
+            "click Video", "click Resolution +", "click Resolution +", "click Resolution +", "click Resolution +", "click Quality -", "set fullscreenToggle true", "set showAO false", "click Apply");
         var ini = File.ReadAllText(Path.Combine(play.folder, "Options.ini"));
         foreach (var line in new[] { "\"frames_per_second\":10,", "\"block_limit\":40,", "\"show_frames_per_second\":true,", "\"show_AO\":false,", "\"texture_pack\":\"Wood\"," })
             Assert.Contains(line, ini);
-        Assert.Equal((1366, 768, true, 2), (Screen.width, Screen.height, Screen.fullScreen, QualitySettings.GetQualityLevel()));
+        Assert.Equal((1920, 1080, true, 2), (Screen.width, Screen.height, Screen.fullScreen, QualitySettings.GetQualityLevel()));
         Assert.Null(Play.Get<SettingsTransfer>("SettingsTransfer").materials[0].GetTexture("_MainTex"));
         Assert.StartsWith("menu_scene", play.Run("click Back", "show"));
+        var video = play.Run("click Options", "click Video", "show");
+        Assert.Contains("resolutionText: 1920*1080\n", video);
+        Assert.Contains("qualityText: Medium\n", video);
     }
 
     [Fact]

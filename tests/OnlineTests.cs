@@ -49,8 +49,11 @@ public class OnlineTests
         var list = play.Run("key Escape", "click Save online", "show");
         Assert.Contains("[pair]", list);
         Assert.DoesNotContain("[tower]", list);
+        play.Run("key Escape", "click Save", "type saveMapName pair", "click Save map");
         SaveOnline(play, "pair", 0);
         Assert.Equal(("kept", "1"), (Get(Key("picture", "alice", "pair")), Get(Key("local", "alice", "-1"))));
+        play.Run("key Escape", "click Simulate", "key Escape", "click Replay", "frames 1");
+        Assert.Equal(2, Engine.Objects.Count(o => o.name == "shape_1_prefab(Clone)"));
         SaveOnline(play, "pair", 2);
         Assert.Null(Get(Key("picture", "alice", "pair")));
         SaveOnline(play, "b", 0);

@@ -98,7 +98,7 @@ public class OptionsMenu : MonoBehaviour
         graphicsArray[4] = "Very high";
         graphicsArray[5] = "Ultra";
 
-        for (int i = 0; i <= 9; i++) {
+        for (int i = 0; i <= 12; i++) {
             if (Screen.width == resolutionsArray[i])
             {
                 resolutionQuality = i;

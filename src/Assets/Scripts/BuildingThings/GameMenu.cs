@@ -500,6 +500,7 @@ public class GameMenu : MonoBehaviour
 								}
 
 								currentMap = dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text);
+								loadingGJMap = true;
 								Resume();
 							}
 							else if (WriteUser < WriteLimit)
