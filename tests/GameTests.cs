@@ -15,9 +15,9 @@ public class GameTests
     static GameObject[] Blocks(string shape = "shape_1") => Engine.Objects.Where(o => o.name == shape + "_prefab(Clone)").ToArray();
 
     // fills (0,0,-4) and (1,0,-4), aiming back at (0,0,-4)
-    internal static Play Build(string user = null)
+    internal static Play Build(string user = null, Action<string> before = null)
     {
-        var play = new Play(user);
+        var play = new Play(user, before);
         play.Run("click Login", "click Play", "click Terrain 0");
         Aim(play, 0, -5);
         play.Run("down Mouse1");
@@ -202,5 +202,14 @@ public class GameTests
         Assert.StartsWith("menu_scene", play.Run("click Play", "click Terrain 0", "key Escape", "click Main menu", "frames 1", "show"));
         Assert.Same(kept, Play.Get<SettingsTransfer>("SettingsTransfer"));
         Assert.Equal((1, 1f), (Play.Count("SettingsTransfer"), Time.timeScale));
+    }
+
+    [Fact]
+    public void Simulation_WithExperimentalPhysics_GivesEachBlockOneStaticJoint()
+    {
+        using var play = Build(before: folder => File.WriteAllText(Path.Combine(folder, "Options.ini"), "{\"frames_per_second\":30,\"block_limit\":99,\"mouse_sensitivity\":10,\"texture_pack\":\"Default\",\"experimental_physics\":true}"));
+        play.Run("key Escape", "click Save", "type saveMapName pair", "click Save map", "key Escape", "click Simulate", "frames 1");
+        Assert.All(Blocks(), b => Assert.Null(Assert.Single(b.transform.GetChild(0).gameObject.GetComponents<FixedJoint>()).connectedBody));
+        Assert.Equal((2, 2), (Blocks().Length, Physics.defaultSolverIterations));
     }
 }

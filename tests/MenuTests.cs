@@ -94,7 +94,8 @@ public class MenuTests
     public void Options_Apply_WritesTheControls_AndSetsTheScreen()
     {
         using var play = new Play(before: folder => Directory.CreateDirectory(Path.Combine(folder, "TexturePacks", "Wood")));
-        play.Run("click Options", "type fpsLimit 5", "type blockLimit 40", "set showFPS true", "set texturePacks 1",
+        Assert.Contains("fpsLimit: 10\n", play.Run("click Options", "type fpsLimit 5", "show"));
+        play.Run("type blockLimit 40", "set showFPS true", "set texturePacks 1",
             "click Video", "click Resolution +", "click Resolution +", "click Resolution +", "click Resolution +", "click Quality -", "set fullscreenToggle true", "set showAO false", "click Apply");
         var ini = File.ReadAllText(Path.Combine(play.folder, "Options.ini"));
         foreach (var line in new[] { "\"frames_per_second\":10,", "\"block_limit\":40,", "\"show_frames_per_second\":true,", "\"show_AO\":false,", "\"texture_pack\":\"Wood\"," })
@@ -139,9 +140,14 @@ public class MenuTests
             Assert.Contains("[Login]\n", signedOut.Run("click Login", "show"));
         using var play = new Play("alice");
         Assert.Contains("[alice] (disabled)", play.Run("click Login", "show"));
-        string counter = null;
-        GameJolt.API.DataStore.Get("{\"type\":\"local\",\"key\":\"alice\",\"value\":\"-1\"}", true, v => counter = v);
+        string key = "{\"type\":\"local\",\"key\":\"alice\",\"value\":\"-1\"}", counter = null;
+        GameJolt.API.DataStore.Get(key, true, v => counter = v);
         Assert.Equal("0", counter);
+        using var again = new Play("alice");
+        GameJolt.API.DataStore.Set(key, "2", true, _ => { });
+        again.Run("click Login");
+        GameJolt.API.DataStore.Get(key, true, v => counter = v);
+        Assert.Equal("2", counter);
         Assert.Contains("[alice] (disabled)", play.Run("click Credits", "click Back", "show"));
     }
 }
