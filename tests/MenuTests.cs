@@ -13,7 +13,7 @@ using Xunit;
 public class MenuTests
 {
     [Fact]
-    public void MainMenu_ShowsTheUpdateLog_FromItsAddress()
+    public async Task MainMenu_ShowsTheUpdateLog_FromItsAddress()
     {
         var server = new TcpListener(IPAddress.Loopback, 0);
         server.Start();
@@ -29,7 +29,7 @@ public class MenuTests
         try
         {
             using var play = new Play();
-            serving.Wait(5000);
+            await serving.WaitAsync(System.TimeSpan.FromSeconds(5));
             Assert.Equal("GET http://updatelog.example/Sandbox_Play_files/update.txt HTTP/1.1", request);
             Assert.Contains("UpdateText: Version 7", play.Show());
         }

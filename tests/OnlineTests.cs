@@ -79,7 +79,7 @@ public class OnlineTests
         Assert.Contains("pauseErrorMessage: Select a map to load", play.Run("click Load online map", "show"));
         Assert.Contains("loadGJMapName: " + Key("map", "bob", "tower"), play.Run("click tower By: bob", "show"));
         play.Run("click Load online map", "key Escape", "click Simulate", "key Escape", "click Replay", "frames 1");
-        var block = Assert.Single(Engine.Objects.Where(o => o.name == "shape_2_prefab(Clone)"));
+        var block = Assert.Single(Engine.Objects, o => o.name == "shape_2_prefab(Clone)");
         Assert.Equal((5f, 5f, 1), (block.transform.position.x, block.transform.position.z, Play.Count("island_terrain(Clone)")));
         DataStore.Delete(Key("map", "bob", "tower"), true, _ => { });
         Assert.Contains("pauseErrorMessage: This map has been removed from GameJolt", play.Run("key Escape", "click Simulate", "key Escape", "click Edit", "show"));
