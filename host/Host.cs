@@ -7,9 +7,6 @@ using System.IO;
 using System.Linq;
 using GameJolt.API;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.Events;
-using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
