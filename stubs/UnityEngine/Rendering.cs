@@ -30,18 +30,18 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material sharedMaterial;
-        Material instance, instanceOf;
+        Material shared, instance;
 
+        public Material sharedMaterial
+        {
+            get => shared;
+            set { shared = value; instance = null; }
+        }
+
+        // this renderer's own copy, made once
         public Material material
         {
-            get
-            {
-                if (instanceOf != sharedMaterial && sharedMaterial != null)
-                    instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-                instanceOf = sharedMaterial;
-                return instance ?? sharedMaterial;
-            }
+            get => instance ??= shared is null ? null : new Material(shared) { name = shared.name + " (Instance)" };
             set => sharedMaterial = value;
         }
     }
