@@ -1,7 +1,6 @@
 // The host does Unity's part and no more: it makes the game's assets, registers the four scenes with their
 // objects and wiring, loads menu_scene, runs frames and reads the player's commands from standard input.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -48,19 +47,19 @@ public static partial class Host
         switch (words[0])
         {
             case "click":
-                var button = Active<Button>().Where(b => Label(b) == rest).FirstOrDefault(b => b.interactable);
+                var button = Engine.Active<Button>().Where(b => Label(b) == rest).FirstOrDefault(b => b.interactable);
                 if (button == null) { output.WriteLine("Can't click " + rest); return; }
                 Run(button.onClick.Invoke);
                 Engine.Frame();
                 break;
             case "type":
-                var field = Active<InputField>().FirstOrDefault(f => f.gameObject.name == name);
+                var field = Engine.Active<InputField>().FirstOrDefault(f => f.gameObject.name == name);
                 if (field == null) { output.WriteLine("No input field " + name); return; }
                 field.text = value;
                 Run(() => field.onEndEdit.Invoke(value));
                 break;
             case "set":
-                var control = Active<Behaviour>().FirstOrDefault(c => c.gameObject.name == name && (c is Toggle || c is Slider || c is Dropdown));
+                var control = Engine.Active<Behaviour>().FirstOrDefault(c => c.gameObject.name == name && (c is Toggle || c is Slider || c is Dropdown));
                 if (control is Toggle toggle) Run(() => toggle.isOn = bool.Parse(value));
                 else if (control is Slider slider) Run(() => slider.value = float.Parse(value, CultureInfo.InvariantCulture));
                 else if (control is Dropdown dropdown) Run(() => dropdown.value = int.Parse(value));
@@ -97,8 +96,6 @@ public static partial class Host
         try { action(); }
         catch (Exception e) { Debug.Log(e); }
     }
-
-    static IEnumerable<T> Active<T>() => Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>());
 
     static string Label(Button button) => button.GetComponentInChildren<Text>()?.text ?? button.gameObject.name;
 

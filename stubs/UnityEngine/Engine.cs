@@ -25,6 +25,9 @@ namespace UnityEngine
         // live objects of the scene, in creation order
         public static IEnumerable<GameObject> Objects => objects.Where(o => !o.destroyed);
 
+        // the components of type T on the scene's active objects
+        public static IEnumerable<T> Active<T>() => Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>();
+
         public static void Register(string name, Action build) => scenes[name] = build;
 
         // takes an object out of the scene: an asset that Instantiate clones

@@ -36,7 +36,7 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object obj) => obj.kept = true;
 
         public static Object[] FindObjectsOfType(Type type)
-            => Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).Where(type.IsInstanceOfType).ToArray();
+            => Engine.Active<Component>().Where(type.IsInstanceOfType).ToArray();
     }
 
     public class GameObject : Object

@@ -61,7 +61,7 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity)
         {
             hit = default;
-            foreach (var box in Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<Collider>())
+            foreach (var box in Engine.Active<Collider>())
             {
                 Vector3 centre = box.transform.position, half = box.extent / 2;
                 float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
