@@ -55,20 +55,38 @@ public class GameTests
     }
 
     [Fact]
-    public void Building_StopsAt500ADrag_AndAtTheBlockLimit()
+    public void Building_RemovesOverCellsWithNothingBelow()
+    {
+        using var play = new Play(before: folder => File.WriteAllLines(Directory.CreateDirectory(Path.Combine(folder, "Maps")).FullName + "/far.map", new[] { "0", "2", "0 240 0 -4 0 0 0", "1 240 0 -2 0 0 0" }));
+        play.Run("click Play", "click Terrain 0", "key Escape", "click Load", "click far", "click Load map", "down LeftShift", "axis Horizontal 1", "frames 200", "axis Horizontal 0", "up LeftShift");
+        Aim(play, 0, -5);
+        play.Run("down Mouse0");
+        Aim(play, 0, 1.5f);
+        play.Run("up Mouse0", "frames 1");
+        Assert.Empty(Blocks());
+    }
+
+    [Fact]
+    public void Building_StopsAt500ADrag_AndAtTheBlockLimit_WhenLoadingToo()
     {
         using var play = Build();
         play.Run("down Mouse1");
         Aim(play, 4.5f, 4.5f);
         play.Run("up Mouse1");
         Assert.Equal(502, Blocks().Length);
-        using var limited = new Play(before: folder => File.WriteAllText(Path.Combine(folder, "Options.ini"), "{\"frames_per_second\":30,\"block_limit\":3,\"mouse_sensitivity\":10,\"texture_pack\":\"Default\"}"));
+        using var limited = new Play(before: folder =>
+        {
+            File.WriteAllText(Path.Combine(folder, "Options.ini"), "{\"frames_per_second\":30,\"block_limit\":3,\"mouse_sensitivity\":10,\"texture_pack\":\"Default\"}");
+            File.WriteAllLines(Directory.CreateDirectory(Path.Combine(folder, "Maps")).FullName + "/five.map", new[] { "0", "5" }.Concat(Enumerable.Range(0, 5).Select(i => $"{i} {i} 0 0 0 0 0")));
+        });
         limited.Run("click Play", "click Terrain 0");
         Aim(limited, 0, -5);
         limited.Run("down Mouse1");
         Aim(limited, 4.5f, 4.5f);
         limited.Run("up Mouse1");
         Assert.Equal(3, Blocks().Length);
+        limited.Run("key Escape", "click Load", "click five", "click Load map", "frames 1");
+        Assert.Equal((3, 3, 0), (Blocks().Length, Play.Get<Instantiation>("Player").get_count, Play.Get<GameMenu>("GameMenu").isPaused));
     }
 
     [Fact]

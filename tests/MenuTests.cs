@@ -60,7 +60,7 @@ public class MenuTests
         using var play = new Play(before: folder =>
         {
             var pack = Directory.CreateDirectory(Path.Combine(folder, "TexturePacks", "Stone")).FullName;
-            for (int i = 0; i < 13; i++)
+            for (int i = 0; i < 14; i++)
                 using (var png = File.Create(Path.Combine(pack, $"{i:00}.png")))
                     new ImageWriter().WritePng(new byte[(i + 1) * 4], i + 1, 1, ColorComponents.RedGreenBlueAlpha, png);
             File.WriteAllText(Path.Combine(folder, "Options.ini"), "{\"frames_per_second\":45,\"block_limit\":12,\"texture_pack\":\"Stone\"}");
@@ -106,6 +106,9 @@ public class MenuTests
         var video = play.Run("click Options", "click Video", "show");
         Assert.Contains("resolutionText: 1920*1080\n", video);
         Assert.Contains("qualityText: Medium\n", video);
+        Assert.Contains("fpsLimit: 10\nblockLimit: 40\n", play.Run("click General", "type fpsLimit", "type blockLimit many", "set showFPS false", "click Apply", "show"));
+        ini = File.ReadAllText(Path.Combine(play.folder, "Options.ini"));
+        Assert.Equal((true, true), (ini.Contains("\"block_limit\":40,"), ini.Contains("\"show_frames_per_second\":false,")));
     }
 
     [Fact]

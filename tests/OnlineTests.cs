@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using GameJolt.API;
 using UnityEngine;
@@ -63,14 +64,15 @@ public class OnlineTests
     }
 
     [Fact]
-    public void LoadOnline_ListsEveryUsersMaps_WhileReadingIsAllowed_AndLoadsThem()
+    public void LoadOnline_ListsEveryUsersMaps_WhileReadingIsAllowed_AndLoadsThem_UpToTheBlockLimit()
     {
-        using var play = GameTests.Build("alice");
+        using var play = GameTests.Build("alice", folder => File.WriteAllText(Path.Combine(folder, "Options.ini"), "{\"frames_per_second\":30,\"block_limit\":2,\"mouse_sensitivity\":10,\"texture_pack\":\"Default\"}"));
         Set(Key("map", "bob", "tower"), "1n1n0 5 0 5 0 3 1n");
         Set(Key("global", "AllowMapReading", "-1"), "false");
         SaveOnline(play, "pair", 1);
         Assert.DoesNotContain("By:", play.Run("key Escape", "click Load online", "show"));
         Set(Key("global", "AllowMapReading", "-1"), "true");
+        Set(Key("map", "bob", "wall"), "0n3n0 1 0 1 0 0 0n1 2 0 1 0 0 0n2 3 0 1 0 0 0n");
         SaveOnline(play, "pair", 0);
         var list = play.Run("key Escape", "click Load online", "show");
         Assert.Contains("[pair By: alice]", list);
@@ -83,6 +85,8 @@ public class OnlineTests
         Assert.Equal((5f, 5f, 1), (block.transform.position.x, block.transform.position.z, Play.Count("island_terrain(Clone)")));
         DataStore.Delete(Key("map", "bob", "tower"), true, _ => { });
         Assert.Contains("pauseErrorMessage: This map has been removed from GameJolt", play.Run("key Escape", "click Simulate", "key Escape", "click Edit", "show"));
+        play.Run("click Load online", "click wall By: bob", "click Load online map", "frames 1");
+        Assert.Equal((2, 2, 0), (Play.Count("shape_1_prefab(Clone)"), Play.Get<Instantiation>("Player").get_count, Play.Get<GameMenu>("GameMenu").isPaused));
     }
 
     [Fact]

@@ -200,7 +200,7 @@ public class OptionsMenu : MonoBehaviour
 
     public void minFPS()
     {
-        if (Int32.Parse(fpsLimit.text) < 10)
+        if (!Int32.TryParse(fpsLimit.text, out int fps) || fps < 10)
             fpsLimit.text = "10";
     }
 
@@ -212,6 +212,8 @@ public class OptionsMenu : MonoBehaviour
         QualitySettings.SetQualityLevel(graphicsQuality);
 
         SettingsTransfer.GetComponent<SettingsTransfer>().settings.frames_per_second = Int32.Parse(fpsLimit.text);
+        if (!Int32.TryParse(blockLimit.text, out _))
+            blockLimit.text = "" + SettingsTransfer.GetComponent<SettingsTransfer>().settings.block_limit;
         SettingsTransfer.GetComponent<SettingsTransfer>().settings.block_limit = Int32.Parse(blockLimit.text);
         SettingsTransfer.GetComponent<SettingsTransfer>().settings.physics_quality = (int)physicsQuality.value;
         SettingsTransfer.GetComponent<SettingsTransfer>().settings.music_volume = musicVolume.value;

@@ -109,6 +109,8 @@ public class SettingsTransfer : MonoBehaviour
 
             foreach (FileInfo file in files)
             {
+                if (count == textures.Length)
+                    break;
                 textures[count] = new Texture2D(0, 0);
                 textures[count].LoadImage(File.ReadAllBytes(Application.dataPath.Substring(0, Application.dataPath.Length-17) + "TexturePacks/" + settings.texture_pack + "/" + Path.GetFileName(file.ToString())));
                 count++;

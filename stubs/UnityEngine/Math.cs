@@ -54,6 +54,7 @@ namespace UnityEngine
         public static int RoundToInt(float f) => (int)Round(f);
         public static float Floor(float f) => MathF.Floor(f);
         public static float Min(float a, float b) => Math.Min(a, b);
+        public static int Min(int a, int b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);
         public static float Abs(float f) => Math.Abs(f);
         public static float Cos(float f) => MathF.Cos(f);

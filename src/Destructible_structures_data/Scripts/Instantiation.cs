@@ -183,8 +183,7 @@ public class Instantiation : MonoBehaviour {
 							for(float c = Mathf.Floor(genStart.y); c <= Mathf.Floor(genEnd.y); c++){
 								if(test_counter>=500)break;
 								Ray gen_ray = new Ray(new Vector3(u, c+1, o), -Vector3.up);
-								Physics.Raycast (gen_ray, out rayHit);
-								if(rayHit.distance<1){
+								if(Physics.Raycast (gen_ray, out rayHit) && rayHit.distance<1){
 									for (int i = 0; i < maxCounter; i++) {
 										if (block_array[i] != null && block_array[i].gameObject == rayHit.transform.parent.gameObject) {
 											undo_array [undo_index, index, 0] = 1;
@@ -427,7 +426,7 @@ public class Instantiation : MonoBehaviour {
 
 			GetComponent<CreateTerrain>().LoadNewTerrain(int.Parse(loadSave[0]));
 
-			get_count = int.Parse (loadSave [1]);
+			get_count = Mathf.Min (int.Parse (loadSave [1]), maxCounter);
 			for (int i = 2; i < get_count + 2; i++) {
 				split = loadSave [i].Split (' ');
 				block_array [i - 2] = Instantiate (shapesToSpawnHolder[int.Parse(split[6])], new Vector3 (int.Parse (split [1]), int.Parse (split [2]), int.Parse (split [3])), Quaternion.identity);
@@ -446,7 +445,7 @@ public class Instantiation : MonoBehaviour {
 
 				GetComponent<CreateTerrain>().LoadNewTerrain(int.Parse(loadSave[0]));
 
-				get_count = int.Parse (loadSave [1]);
+				get_count = Mathf.Min (int.Parse (loadSave [1]), maxCounter);
 				for (int i = 2; i < get_count + 2; i++) {
 					split = loadSave [i].Split (' ');
 					block_array [i - 2] = Instantiate (shapesToSpawnHolder[int.Parse(split[6])], new Vector3 (int.Parse (split [1]), int.Parse (split [2]), int.Parse (split [3])), Quaternion.identity);
