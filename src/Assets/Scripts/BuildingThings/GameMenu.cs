@@ -67,7 +67,7 @@ public class GameMenu : MonoBehaviour
 		Time.timeScale = 0;
 
 		//turns off load online and save online buttons if player is not signed in
-		if (GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser == null)
+		if (GameJolt.API.Manager.Instance.CurrentUser == null)
 		{
 			for(int i = 0; i < disableButtons.Length; i++)
 			{
@@ -416,7 +416,7 @@ public class GameMenu : MonoBehaviour
 							GJJson = JsonUtility.FromJson<GameJoltClass>(GJKeys[i]);
 							if (GJJson.type.Equals("map")) 
 							{
-								if(GJJson.key != GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name)
+								if(GJJson.key != GameJolt.API.Manager.Instance.CurrentUser.Name)
 								{
 									continue;
 								}
@@ -464,7 +464,7 @@ public class GameMenu : MonoBehaviour
 			GameJolt.API.DataStore.Get("{\"type\":\"global\",\"key\":\"MaxMapWritting\",\"value\":\"-1\"}", true, delegate(string limit)
 			{
 				//get the number of maps a player has already saved
-				GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, "-1"), true, delegate(string user)
+				GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), true, delegate(string user)
 				{
 					if(user != null && limit != null)
 					{
@@ -472,11 +472,11 @@ public class GameMenu : MonoBehaviour
 						int WriteLimit = int.Parse(limit);
 					
 						//check to see if the map already exists
-					    GameJolt.API.DataStore.Get(dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate(string map)
+					    GameJolt.API.DataStore.Get(dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate(string map)
 					    {
 							if(map != null)
 							{
-								playerObject.GetComponent<Instantiation>().saveGJMap(dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text));
+								playerObject.GetComponent<Instantiation>().saveGJMap(dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text));
 
 								//save a screenshot to the data store
 								switch (saveGJPreview.value)
@@ -487,28 +487,28 @@ public class GameMenu : MonoBehaviour
 									//take a preview picture
 									case 1:
 										takePicture();
-										GameJolt.API.DataStore.Set(dataStoreKey("picture", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), System.Convert.ToBase64String(currentScreenshot.EncodeToJPG(100)), true, delegate (bool success_2)
+										GameJolt.API.DataStore.Set(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), System.Convert.ToBase64String(currentScreenshot.EncodeToJPG(100)), true, delegate (bool success_2)
 										{
 										});
 										break;
 									//no preview was selected so delete any preview image that may be there
 									case 2:
-										GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate (bool success_2)
+										GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate (bool success_2)
 										{
 										});
 										break;
 								}
 
-								currentMap = dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text);
+								currentMap = dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text);
 								loadingGJMap = true;
 								Resume();
 							}
 							else if (WriteUser < WriteLimit)
 							{
-								playerObject.GetComponent<Instantiation>().saveGJMap(dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text));
+								playerObject.GetComponent<Instantiation>().saveGJMap(dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text));
 
 								WriteUser++;
-								GameJolt.API.DataStore.Set(dataStoreKey("local", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, "-1"), WriteUser.ToString(), true, delegate (bool success_2)
+								GameJolt.API.DataStore.Set(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), WriteUser.ToString(), true, delegate (bool success_2)
 								{
 								});
 
@@ -521,19 +521,19 @@ public class GameMenu : MonoBehaviour
 									//take a preview picture
 									case 1:
 										takePicture();
-										GameJolt.API.DataStore.Set(dataStoreKey("picture", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), System.Convert.ToBase64String(currentScreenshot.EncodeToJPG(100)), true, delegate (bool success_2)
+										GameJolt.API.DataStore.Set(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), System.Convert.ToBase64String(currentScreenshot.EncodeToJPG(100)), true, delegate (bool success_2)
 										{
 										});
 										break;
 									//no preview was selected so delete any preview image that may be there
 									case 2:
-										GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate (bool success_2)
+										GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text), true, delegate (bool success_2)
 										{
 										});
 										break;
 								}
 
-								currentMap = dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text);
+								currentMap = dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, saveGJMapName.GetComponent<InputField>().text);
 								loadingGJMap = true;
 								Resume();
 							}
@@ -589,7 +589,7 @@ public class GameMenu : MonoBehaviour
 							GJJson = JsonUtility.FromJson<GameJoltClass>(GJKeys[i]);
 							if (GJJson.type.Equals("map")) 
 							{
-								if(GJJson.key != GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name)
+								if(GJJson.key != GameJolt.API.Manager.Instance.CurrentUser.Name)
 								{
 									continue;
 								}
@@ -635,14 +635,14 @@ public class GameMenu : MonoBehaviour
 
 			loadGJMapName.GetComponent<InputField>().text = String.Empty;
 
-			GameJolt.API.DataStore.Delete(dataStoreKey("map", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, DeleteGJMapName.GetComponent<InputField>().text), true, delegate(bool success)
+			GameJolt.API.DataStore.Delete(dataStoreKey("map", GameJolt.API.Manager.Instance.CurrentUser.Name, DeleteGJMapName.GetComponent<InputField>().text), true, delegate(bool success)
 			{
 				if (success)
 				{
-					GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, DeleteGJMapName.GetComponent<InputField>().text), true, delegate(bool success_2)
+					GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, DeleteGJMapName.GetComponent<InputField>().text), true, delegate(bool success_2)
 					{
 						Debug.Log("Map and picture deleted");
-						GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, "-1"), true, delegate(string success_3)
+						GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), true, delegate(string success_3)
 						{
 							int WriteUser = int.Parse(success_3);
 							WriteUser = WriteUser - 1;
@@ -650,7 +650,7 @@ public class GameMenu : MonoBehaviour
 							{
 								WriteUser = 0;
 							}
-							GameJolt.API.DataStore.Set(dataStoreKey("local", GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser.Name, "-1"), WriteUser.ToString(), true, delegate(bool success_4)
+							GameJolt.API.DataStore.Set(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), WriteUser.ToString(), true, delegate(bool success_4)
 							{
 							});
 							Debug.Log("Reduced map counter");
