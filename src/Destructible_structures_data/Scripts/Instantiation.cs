@@ -240,7 +240,7 @@ public class Instantiation : MonoBehaviour {
 							//Create
 							block_array [undo_array [undo_index, i, 1]] = Instantiate (shapesToSpawnHolder[undo_array [undo_index, i, 2]], new Vector3 (undo_array [undo_index, i, 3], undo_array [undo_index, i, 4], undo_array [undo_index, i, 5]), Quaternion.identity);
 							block_array [undo_array [undo_index, i, 1]].transform.GetChild(0).GetComponent<MeshRenderer> ().material = materialToSpawnArray[undo_array [undo_index, i, 7]];
-							block_array [undo_array [undo_index, i, 1]].transform.GetChild(0).transform.eulerAngles = new Vector3(270,(float)undo_array [undo_index, i, 6],0);
+							block_array [undo_array [undo_index, i, 1]].transform.GetChild(0).transform.eulerAngles = new Vector3(270,undo_array [undo_index, i, 6],0);
 							material_array [undo_array [undo_index, i, 1]] = undo_array [undo_index, i, 7];
 							shape_array [undo_array [undo_index, i, 1]] = undo_array [undo_index, i, 2];
 							get_count++;
@@ -254,17 +254,17 @@ public class Instantiation : MonoBehaviour {
 				if (Input.GetKeyDown (KeyCode.Alpha1)) {
 					rot_offset = 0;
 					shapeToSpawnSelected = 0;
-					Marker.transform.eulerAngles = new Vector3(270, (float)rot_offset, 0);
+					Marker.transform.eulerAngles = new Vector3(270, rot_offset, 0);
 				}
 				if (Input.GetKeyDown (KeyCode.Alpha2)) {
 					shapeToSpawnSelected = 1;
 					rot_offset = 0;
-					Marker.transform.eulerAngles = new Vector3(270, (float)rot_offset, 0);
+					Marker.transform.eulerAngles = new Vector3(270, rot_offset, 0);
 				}
 				if (Input.GetKeyDown (KeyCode.Alpha3)) {
 					shapeToSpawnSelected = 2;
 					rot_offset = 0;
-					Marker.transform.eulerAngles = new Vector3(270, (float)rot_offset, 0);
+					Marker.transform.eulerAngles = new Vector3(270, rot_offset, 0);
 				}
 				if (Input.GetKeyDown (KeyCode.Alpha4)) {
 					shapeToSpawnSelected = 3;
@@ -273,7 +273,7 @@ public class Instantiation : MonoBehaviour {
 				if (Input.GetKeyDown (KeyCode.Alpha5)) {
 					shapeToSpawnSelected = 4;
 					rot_offset = 0;
-					Marker.transform.eulerAngles = new Vector3(270, (float)rot_offset, 0);
+					Marker.transform.eulerAngles = new Vector3(270, rot_offset, 0);
 				}
 				Marker.transform.GetChild(0).GetComponent<MeshFilter>().mesh = shapesToSpawnHolder[shapesToSpawnArray[shapeToSpawnSelected]].transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh;
 
@@ -289,7 +289,7 @@ public class Instantiation : MonoBehaviour {
 				}
 				if(Input.GetKeyDown (KeyCode.R)){
 					rot_offset+=90;
-					Marker.transform.eulerAngles = new Vector3(270, (float)rot_offset, 0);
+					Marker.transform.eulerAngles = new Vector3(270, rot_offset, 0);
 				}
 			}else{
 				if (Input.GetMouseButtonDown (1) && getPaused==0){
@@ -431,7 +431,7 @@ public class Instantiation : MonoBehaviour {
 				split = loadSave [i].Split (' ');
 				block_array [i - 2] = Instantiate (shapesToSpawnHolder[int.Parse(split[6])], new Vector3 (int.Parse (split [1]), int.Parse (split [2]), int.Parse (split [3])), Quaternion.identity);
 				block_array [i - 2].transform.GetChild(0).GetComponent<MeshRenderer> ().material = materialToSpawnArray [int.Parse (split[5])];
-				block_array [i - 2].transform.GetChild(0).transform.eulerAngles = new Vector3(270,(float)int.Parse(split[4]),0);
+				block_array [i - 2].transform.GetChild(0).transform.eulerAngles = new Vector3(270,int.Parse(split[4]),0);
 				material_array [i - 2] = int.Parse (split [5]);
 				shape_array [i - 2] = int.Parse (split [6]);
 			}
@@ -450,7 +450,7 @@ public class Instantiation : MonoBehaviour {
 					split = loadSave [i].Split (' ');
 					block_array [i - 2] = Instantiate (shapesToSpawnHolder[int.Parse(split[6])], new Vector3 (int.Parse (split [1]), int.Parse (split [2]), int.Parse (split [3])), Quaternion.identity);
 					block_array [i - 2].transform.GetChild(0).GetComponent<MeshRenderer> ().material = materialToSpawnArray [int.Parse (split[5])];
-					block_array [i - 2].transform.GetChild(0).transform.eulerAngles = new Vector3(270,(float)int.Parse(split[4]),0);
+					block_array [i - 2].transform.GetChild(0).transform.eulerAngles = new Vector3(270,int.Parse(split[4]),0);
 					material_array [i - 2] = int.Parse (split [5]);
 					shape_array [i - 2] = int.Parse (split [6]);
 				}
@@ -506,7 +506,7 @@ public class Instantiation : MonoBehaviour {
 
 		public void clearMap(){
 			Marker.transform.GetChild(0).GetComponent<Renderer>().enabled = true;
-			for (int i = 0; i < 15; i++) {
+			for (int i = 0; i < undo_counter.Length; i++) {
 				undo_counter [i] = 0;
 			}
 			slowMotion = false;
