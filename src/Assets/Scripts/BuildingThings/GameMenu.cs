@@ -642,9 +642,9 @@ public class GameMenu : MonoBehaviour
 					GameJolt.API.DataStore.Delete(dataStoreKey("picture", GameJolt.API.Manager.Instance.CurrentUser.Name, DeleteGJMapName.GetComponent<InputField>().text), true, delegate(bool success_2)
 					{
 						Debug.Log("Map and picture deleted");
-						GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), true, delegate(string success_3)
+						GameJolt.API.DataStore.Get(dataStoreKey("local", GameJolt.API.Manager.Instance.CurrentUser.Name, "-1"), true, delegate(string user)
 						{
-							int WriteUser = int.Parse(success_3);
+							int WriteUser = int.Parse(user);
 							WriteUser = WriteUser - 1;
 							if(WriteUser < 0)
 							{
